@@ -1,0 +1,80 @@
+using System.ComponentModel;
+using agsXMPP;
+using log4net;
+using VSTalk.Engine.Core.XmppConnection;
+using VSTalk.Logger;
+using VSTalk.Model;
+using VSTalk.Tools;
+using XmppConnectionState = agsXMPP.XmppConnectionState;
+
+namespace VSTalk.Engine.Core.EntitySession
+{
+    public partial class ClientContext : IClientContext, INotifyPropertyChanged, IListener
+    {
+        private readonly XmppClientConnection _connection;
+        private IActionWrapper<object, XmppConnectionState> _onXmppConnectionStateChanged;
+        private IActionWrapper<object, System.Exception> _onError;
+
+        static readonly ILog _log = LoggerFactory.Create(typeof (ClientContext));
+
+        public Jid Jid
+        {
+            get { return _connection.MyJID; }
+        }
+
+        public Client Client { get; private set; }
+
+        public ClientState State
+        {
+            get { return _state; }
+            set
+            {
+                _state = value;
+                this.Notify( () => State);
+            }
+        }
+
+        /// <summary>
+        /// Starts as Disconnect until the connection reports a state.
+        /// </summary>
+        private ClientState _state = ClientState.Disconnect;
+
+        public ClientContext(Client client)
+        {
+            Client = client;
+
+            var connectionManager = AppServices.Get<IConnectionManager>();
+            // The connection is shared through the connection manager, so this account uses the
+            // same connection object as the rest of the engine.
+            _connection = connectionManager.GetOrCreateConnection(Client).Connection;
+        }
+
+        private void OnXmppConnectionStateChanged(object sender, XmppConnectionState state)
+        {
+            _log.InfoFormat("State changed client {0} state {1}", Client.Id, state);
+            // Only Disconnected and SessionStarted are mapped directly; every other state,
+            // authentication included, counts as Connecting.
+            if (state == XmppConnectionState.Disconnected)
+            {
+                State = ClientState.Disconnect;
+            }
+            else if (state == XmppConnectionState.SessionStarted)
+            {
+                State = ClientState.Online;
+            }
+            else
+            {
+                State = ClientState.Connecting;
+            }
+        }
+
+        protected void OnError(object sender, System.Exception ex)
+        {
+            // Any connection error puts the account in Disconnect, whatever state the connection
+            // itself reports.
+            State = ClientState.Disconnect;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+    }
+}
