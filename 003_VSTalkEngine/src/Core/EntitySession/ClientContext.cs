@@ -30,14 +30,14 @@ namespace VSTalk.Engine.Core.EntitySession
             set
             {
                 _state = value;
-                this.Notify( () => State);
+                PropertyChanged.Notify(() => State);
             }
         }
 
         /// <summary>
-        /// Starts as Disconnect until the connection reports a state.
+        /// Starts as Disconnected until the connection reports a state.
         /// </summary>
-        private ClientState _state = ClientState.Disconnect;
+        private ClientState _state = ClientState.Disconnected;
 
         public ClientContext(Client client)
         {
@@ -56,11 +56,11 @@ namespace VSTalk.Engine.Core.EntitySession
             // authentication included, counts as Connecting.
             if (state == XmppConnectionState.Disconnected)
             {
-                State = ClientState.Disconnect;
+                State = ClientState.Disconnected;
             }
             else if (state == XmppConnectionState.SessionStarted)
             {
-                State = ClientState.Online;
+                State = ClientState.Connected;
             }
             else
             {
@@ -70,9 +70,9 @@ namespace VSTalk.Engine.Core.EntitySession
 
         protected void OnError(object sender, System.Exception ex)
         {
-            // Any connection error puts the account in Disconnect, whatever state the connection
+            // Any connection error puts the account in Disconnected, whatever state the connection
             // itself reports.
-            State = ClientState.Disconnect;
+            State = ClientState.Disconnected;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

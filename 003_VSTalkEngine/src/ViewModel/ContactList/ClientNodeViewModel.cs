@@ -2,8 +2,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using VSTalk.Engine.Core.EntitySession;
 using VSTalk.Engine.Core.XmppConnection;
-using VSTalk.Engine.Data.DbMediator.Events;
-using VSTalk.Engine.Data.DbMediator.Events.Room;
 using VSTalk.Engine.Utils;
 using VSTalk.Engine.ViewModel.ContactList.Filter;
 using VSTalk.Engine.ViewModel.ContactList.Order;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 using agsXMPP;
-using agsXMPP.net;
 using agsXMPP.protocol.client;
 using agsXMPP.protocol.iq.disco;
 using log4net;

@@ -61,8 +61,8 @@ namespace VSTalk.Engine.ViewModel.ContactList.Order
             var stateMeasureX = StateMeasure(x.Context.State);
             var stateMeasureY = StateMeasure(y.Context.State);
 
-            // Lower measure sorts first, so Available (1) precedes Invisible (2); states not
-            // listed get 0 and sort ahead of both.
+            // Lower measure sorts first, so Online (1) precedes Offline (2); states not listed get
+            // 0 and sort ahead of both.
             if (stateMeasureX != stateMeasureY)
             {
                 return stateMeasureX <= stateMeasureY ? -1 : 1;
@@ -85,21 +85,20 @@ namespace VSTalk.Engine.ViewModel.ContactList.Order
         }
 
         /// <summary>
-        /// Normal and Chat (1) sort before Away, None and Unknown (2), then DoNotDisturb (3);
-        /// unlisted values get 0 and sort first.
+        /// NONE and chat (1) sort before away and xa (2), then dnd (3); unlisted values get 0 and
+        /// sort first.
         /// </summary>
         private int ShowMeasure(ShowType show)
         {
             switch (show)
             {
-                case ShowType.Normal:
-                case ShowType.Chat:
+                case ShowType.NONE:
+                case ShowType.chat:
                     return 1;
-                case ShowType.Away:
-                case ShowType.None:
-                case ShowType.Unknown:
+                case ShowType.away:
+                case ShowType.xa:
                     return 2;
-                case ShowType.DoNotDisturb:
+                case ShowType.dnd:
                     return 3;
                 default:
                     return 0;
@@ -110,9 +109,9 @@ namespace VSTalk.Engine.ViewModel.ContactList.Order
         {
             switch (state)
             {
-                case ContactState.Available:
+                case ContactState.Online:
                     return 1;
-                case ContactState.Invisible:
+                case ContactState.Offline:
                     return 2;
                 default:
                     return 0;

@@ -1,0 +1,10 @@
+namespace VSTalk.Engine.View
+{
+    public partial class MainControl
+    {
+        public MainControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

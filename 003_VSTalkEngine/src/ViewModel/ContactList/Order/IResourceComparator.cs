@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace VSTalk.Engine.ViewModel.ContactList.Order
+{
+    public interface IResourceComparator
+    {
+        IComparer<IClientResource> Comparator { get; }
+    }
+}

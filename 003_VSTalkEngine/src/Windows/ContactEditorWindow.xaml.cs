@@ -1,0 +1,10 @@
+namespace VSTalk.Engine.Windows
+{
+    public partial class ContactEditorWindow
+    {
+        public ContactEditorWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
