@@ -73,6 +73,14 @@ Component ""conference.localhost"" ""muc""
             if (error != null) throw error;
         }
 
+        /// <summary>
+        /// The engine's dispatcher, the only one in the process.
+        /// </summary>
+        public static Dispatcher Dispatcher
+        {
+            get { return _dispatcher; }
+        }
+
         public void Dispose()
         {
             _prosody.Kill();
