@@ -84,6 +84,8 @@ Component ""conference.localhost"" ""muc""
         public void Dispose()
         {
             _prosody.Kill();
+            _prosody.WaitForExit();
+            Directory.Delete(Folder, true);
         }
 
         public static T Ui<T>(Func<T> func)

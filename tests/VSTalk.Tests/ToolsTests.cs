@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Xml;
 using log4net;
 using VSTalk.Logger;
@@ -81,10 +80,15 @@ namespace VSTalk.Tests
         [Fact]
         public void WrapRunsTheActionOnTheDispatchersThread()
         {
-            var ran = new TaskCompletionSource<Thread>();
-            DispatcherHelper.Wrap<int, int>(TestHost.Dispatcher, (a, b) => ran.SetResult(Thread.CurrentThread)).Exec(1, 2);
-            Assert.True(ran.Task.Wait(5000));
-            Assert.Same(TestHost.Dispatcher.Thread, ran.Task.Result);
+            Thread ran = null;
+            var done = new ManualResetEventSlim();
+            DispatcherHelper.Wrap<int, int>(TestHost.Dispatcher, (a, b) =>
+                {
+                    ran = Thread.CurrentThread;
+                    done.Set();
+                }).Exec(1, 2);
+            Assert.True(done.Wait(5000));
+            Assert.Same(TestHost.Dispatcher.Thread, ran);
         }
 
         [Fact]
