@@ -7,6 +7,7 @@ using agsXMPP;
 using agsXMPP.protocol.client;
 using agsXMPP.protocol.extensions.ping;
 using agsXMPP.protocol.iq.disco;
+using agsXMPP.protocol.iq.roster;
 using agsXMPP.Xml.Dom;
 using Community.CsharpSqlite.SQLiteClient;
 using VSTalk.Engine.Core.Context;
@@ -152,6 +153,11 @@ namespace VSTalk.Tests
 
             Ui(() => Get<IConnectionManager>().Disconnect(b));
             WaitFor(() => context.State == ContactState.Offline && context.Resources.Count == 0);
+
+            var remove = new Element("query", "jabber:iq:roster");
+            remove.AddChild(new RosterItem {Jid = new Jid(b.Login, b.Server, null), Subscription = SubscriptionType.remove});
+            Connection(a).Send(new IQ(IqType.set) {Query = remove});
+            WaitFor(() => Contact(a, b) == null);
         }
 
         [Fact]
