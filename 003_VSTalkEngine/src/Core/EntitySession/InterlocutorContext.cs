@@ -81,7 +81,7 @@ namespace VSTalk.Engine.Core.EntitySession
 
         private void OnPresence(object sender, Presence presence)
         {
-            var bare = Interlocutor.User + "@" + Interlocutor.Server;
+            var bare = new Jid(Interlocutor.User, Interlocutor.Server, null).Bare;
             if (!string.Equals(presence.From.Bare, bare, StringComparison.OrdinalIgnoreCase)) return;
             var resource = Resources.FirstOrDefault(r => Equals(r.Jid, presence.From));
             if (presence.Type == PresenceType.unavailable)

@@ -42,7 +42,8 @@ namespace VSTalk.Engine.ViewModel.ContactList
                 interlocutor => Add(new InterlocutorResourceViewModel(interlocutor)),
                 interlocutor => Remove(resource => resource is InterlocutorResourceViewModel && ((InterlocutorResourceViewModel) resource).Interlocutor == interlocutor));
             _filterTrigger = Observe(_filter);
-            _comparatorTrigger = Observe(_comparator);
+            // The search list passes one behaviour as both filter and comparator: observed once.
+            _comparatorTrigger = ReferenceEquals(_comparator, _filter) ? Disposable.Empty : Observe(_comparator);
             Refresh();
         }
 
