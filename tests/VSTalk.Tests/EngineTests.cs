@@ -99,7 +99,7 @@ namespace VSTalk.Tests
             Ui(() => Get<IEventAggregator>().Publish(new ClientAddedEvent {ClientId = client.Id}));
             WaitFor(() => Context(client).State == ClientState.Connected);
             Assert.Equal(ClientState.Connecting, states.First());
-            Assert.Equal("test", Context(client).Jid.Resource);
+            Assert.Equal("Test", Context(client).Jid.Resource);
 
             Ui(() => Get<IEventAggregator>().Publish(new ClientRemovingEvent {ClientId = client.Id}));
             WaitFor(() => Context(client).State == ClientState.Disconnected);
@@ -149,7 +149,7 @@ namespace VSTalk.Tests
             var context = Ui(() => Get<ISessionModel>().GetInterlocutorContext(Contact(a, b)));
             Connection(b).Send(new Presence {Show = agsXMPP.protocol.client.ShowType.dnd});
             WaitFor(() => context.State == ContactState.Online && context.Show == VSTalk.Model.ShowType.dnd);
-            Assert.Equal(b.Login + "@localhost/test", Ui(() => context.Resources.Single().Jid.ToString()));
+            Assert.Equal(b.Login + "@localhost/Test", Ui(() => context.Resources.Single().Jid.ToString()));
 
             Ui(() => Get<IConnectionManager>().Disconnect(b));
             WaitFor(() => context.State == ContactState.Offline && context.Resources.Count == 0);

@@ -137,7 +137,7 @@ Component ""conference.localhost"" ""muc""
         {
             string login = "user" + Interlocked.Increment(ref _accounts);
             Process.Start(new ProcessStartInfo("prosodyctl", string.Format("--config {0} register {1} localhost secret", Config, login)) {UseShellExecute = false}).WaitForExit();
-            var client = new Client {Id = Guid.NewGuid(), Login = login, Server = "localhost", Resource = "test", Password = password};
+            var client = new Client {Id = Guid.NewGuid(), Login = login, Server = "localhost", Resource = "Test", Password = password};
             Ui(() => Get<IModelContext>().Clients.Add(client));
             Ui(() => Context(client));
             if (connect)

@@ -57,9 +57,9 @@ namespace VSTalk.Engine.Core.Disco.Caps
             if (clientContext.Jid.Equals(presence.From, new System.Collections.CaseInsensitiveComparer()))
                 return;
 
-            // The JID is lower-cased so that it matches the key HasFeature builds for the same
-            // resource.
-            string from = presence.From.ToString().ToLower();
+            // The JID is kept as it came, so that it matches the key HasFeature builds for the same
+            // resource and the request goes to the real resource.
+            string from = presence.From.ToString();
             var capsKey = new CapsSource(client, from);
             ProcessedPresence(capsKey, presence);
         }
@@ -119,8 +119,8 @@ namespace VSTalk.Engine.Core.Disco.Caps
         public bool HasFeature(IInterlocutorResource interlocutorResource, string uri)
         {
             Client client = ModelContext.GetClientByContact(interlocutorResource.Interlocutor);
-            // Lower-cased the same way as in OnPresence, so the keys match.
-            string from = interlocutorResource.Jid.ToString().ToLower();
+            // Built the same way as in OnPresence, so the keys match.
+            string from = interlocutorResource.Jid.ToString();
             var capsKey = new CapsSource(client, from);
             CapsInfo capsInfo;
             if(!_presentCaps.TryGetValue(capsKey, out capsInfo))

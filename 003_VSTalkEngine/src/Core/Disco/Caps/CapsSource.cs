@@ -4,7 +4,7 @@ using VSTalk.Model;
 namespace VSTalk.Engine.Core.Disco.Caps
 {
     /// <summary>
-    /// Key for a caps entry per account: the account together with the lower-cased full JID of the
+    /// Key for a caps entry per account: the account together with the full JID, as it came, of the
     /// contact resource.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("EntityJid = {EntityJid}")]
