@@ -13,8 +13,8 @@ namespace VSTalk.Extension
 {
     /// <summary>
     /// Does the host's part, as the tool window package would: starts the engine on the UI thread,
-    /// adds the account given on the command line (login@server/resource password), shows the main
-    /// and chat controls and ends the engine, saving the accounts, when it closes.
+    /// shows the main and chat controls, then adds the account given on the command line
+    /// (login@server/resource password), and ends the engine, saving the accounts, when it closes.
     /// </summary>
     public static class Program
     {
@@ -23,9 +23,9 @@ namespace VSTalk.Extension
         {
             var app = new Application();
             Bootstrapper.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "VSTalk"));
-            if (args.Length == 2) AddAccount(new agsXMPP.Jid(args[0]), args[1]);
             Show("VSTalk", new MainControlBuilder());
             Show("VSTalk chat", new ChatControlBuilder());
+            if (args.Length == 2) AddAccount(new agsXMPP.Jid(args[0]), args[1]);
             app.Exit += (sender, e) => AppServices.Dispose();
             app.Run();
         }
