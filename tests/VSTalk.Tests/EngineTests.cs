@@ -168,15 +168,25 @@ namespace VSTalk.Tests
             Befriend(a, b);
             var context = Ui(() => Get<ISessionModel>().GetInterlocutorContext(Contact(a, b)));
             int requests = 0;
-            Connection(b).OnIq += (s, iq) => { if (iq.Query is DiscoInfo) Interlocked.Increment(ref requests); };
             Connection(b).DiscoInfo.AddFeature(new DiscoFeature("urn:test:" + b.Login));
             Connection(b).UpdateCapsVersion();
+            string node = Connection(b).Capabilities.Node + "#" + Connection(b).Capabilities.Version;
+            Connection(b).OnIq += (s, iq) => { if (iq.Query is DiscoInfo info && info.Node == node) Interlocked.Increment(ref requests); };
             Connection(b).Send(new Presence());
             Connection(b).Send(new Presence {Show = agsXMPP.protocol.client.ShowType.chat});
             WaitFor(() => context.Show == VSTalk.Model.ShowType.chat && Get<ICapsService>().HasFeature(context.Resources[0], "urn:test:" + b.Login));
             Assert.True(Ui(() => Get<ICapsService>().HasFeature(context.Resources[0], ExtUri.XAML)));
             Assert.False(Ui(() => Get<ICapsService>().HasFeature(context.Resources[0], "urn:not:advertised")));
             Assert.Equal(1, requests);
+
+            // New caps asked for while b is already gone get an error answer; they are asked again when b is back.
+            var gone = new ManualResetEventSlim();
+            Connection(a).OnPresence += (s, p) => { if (p.Type == PresenceType.unavailable && p.From.User == b.Login) gone.Set(); };
+            Connection(b).DiscoInfo.AddFeature(new DiscoFeature("urn:later:" + b.Login));
+            Connection(b).UpdateCapsVersion();
+            Ui(() => { Connection(b).Send(new Presence()); Get<IConnectionManager>().Disconnect(b); Assert.True(gone.Wait(15000)); });
+            Ui(() => Get<IConnectionManager>().Connect(b));
+            WaitFor(() => context.Resources.Count == 1 && Get<ICapsService>().HasFeature(context.Resources[0], "urn:later:" + b.Login));
         }
 
         [Fact]

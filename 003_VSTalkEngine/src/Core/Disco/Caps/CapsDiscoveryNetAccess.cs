@@ -87,15 +87,15 @@ namespace VSTalk.Engine.Core.Disco.Caps
 
         private void OnIq(object sender, IQ iq)
         {
-            // Ids not issued here, and any type other than result, are ignored; such an id stays
-            // registered.
-            if(!_requestIdToCapsInfo.ContainsKey(iq.Id) || iq.Type != IqType.result)
+            // Ids not issued here, and any type other than result or error, are ignored; such an id
+            // stays registered.
+            if(!_requestIdToCapsInfo.ContainsKey(iq.Id) || (iq.Type != IqType.result && iq.Type != IqType.error))
             {
                 return;
             }
             var capsInfo = _requestIdToCapsInfo[iq.Id];
             // The pending entry is cleared before the content is checked, so the caps can be asked
-            // for again after an empty reply.
+            // for again after an error or empty reply.
             _pendingRequests.Remove(capsInfo);
             _requestIdToCapsInfo.Remove(iq.Id);
 
