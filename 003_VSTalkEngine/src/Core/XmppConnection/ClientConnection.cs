@@ -38,7 +38,7 @@ namespace VSTalk.Engine.Core.XmppConnection
         private readonly Version _version = new Version { Name = NAME, Ver = VERSION };
         private IActionWrapper<object, Element> _onAuthError;
         private PresenceObserver.PresenceObserver _presenceObserver;
-        private RosterObesrver _rosterObserver;
+        private RosterObserver.RosterObserver _rosterObserver;
 
         private INotificationQueue NotificationQueue
         {
@@ -54,7 +54,7 @@ namespace VSTalk.Engine.Core.XmppConnection
         public ClientConnection(Client client)
         {
             _client = client;
-            SetRosterObsererver();
+            SetRosterObserver();
             SetPresenceObserver();
             SetDiscoInfo();
             _provider = new XmppClientMessageProvider(this);
@@ -66,9 +66,9 @@ namespace VSTalk.Engine.Core.XmppConnection
             _presenceObserver.AddHandler(new AuthorizationPresenceHandler(_client));
         }
 
-        private void SetRosterObsererver()
+        private void SetRosterObserver()
         {
-            _rosterObserver = new RosterObesrver(_client, _connection);
+            _rosterObserver = new RosterObserver.RosterObserver(_client, _connection);
         }
 
         private void OnSocketError(object arg1, Exception arg2)

@@ -11,7 +11,7 @@ namespace VSTalk.Engine.Core.XmppConnection
     public partial class ClientConnection
     {
         private static XmlHandler _onReadHandler;
-        private static XmlHandler _onWriteHadnler;
+        private static XmlHandler _onWriteHandler;
         public event EventHandler OnStopListen;
 
         /// <summary>
@@ -25,13 +25,13 @@ namespace VSTalk.Engine.Core.XmppConnection
             _onSocketError = DispatcherHelper.Wrap<object, Exception>(dispatcher, OnSocketError);
             _onAuthError = DispatcherHelper.Wrap<object, Element>(dispatcher, OnAuthError);
             _onReadHandler = OnReadXML;
-            _onWriteHadnler = OnWriteXML;
+            _onWriteHandler = OnWriteXML;
             _connection.OnError += _onError.Exec;
             _connection.OnSocketError += _onSocketError.Exec;
             _connection.OnAuthError += _onAuthError.Exec;
             _connection.OnIq += OnIq;
             _connection.OnReadXml += _onReadHandler;
-            _connection.OnWriteXml += _onWriteHadnler;
+            _connection.OnWriteXml += _onWriteHandler;
             _rosterObserver.StartListen();
             _presenceObserver.StartListen();
             _provider.StartListen();
@@ -42,7 +42,7 @@ namespace VSTalk.Engine.Core.XmppConnection
             _provider.StopListen();
             _presenceObserver.StopListen();
             _rosterObserver.StopListen();
-            _connection.OnWriteXml -= _onWriteHadnler;
+            _connection.OnWriteXml -= _onWriteHandler;
             _connection.OnReadXml -= _onReadHandler;
             _connection.OnIq -= OnIq;
             _connection.OnAuthError -= _onAuthError.Exec;

@@ -21,7 +21,7 @@ namespace VSTalk.Engine.Core.Disco.Caps
         bool HasFeature(CapsInfo capsInfo, string uri);
     }
 
-    public interface ICapsDicoveryDA : IDataAccess
+    public interface ICapsDiscoveryDA : IDataAccess
     {
         bool HasCaps(string node, string hash, string version);
         void RecordFeatures(string node, string hash, string version, IList<string> features);

@@ -12,7 +12,7 @@ namespace VSTalk.Engine.Core.Disco.Caps
     /// SQLite access to the caps cache. Every method opens and closes the shared connection itself,
     /// so calls must not overlap on it.
     /// </summary>
-    public class CapsDiscoveryDA : ICapsDicoveryDA, IDataAccess
+    public class CapsDiscoveryDA : ICapsDiscoveryDA, IDataAccess
     {
         private SqliteConnection _connection;
 

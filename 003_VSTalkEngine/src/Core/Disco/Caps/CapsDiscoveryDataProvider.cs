@@ -10,7 +10,7 @@ namespace VSTalk.Engine.Core.Disco.Caps
     /// </summary>
     public class CapsDiscoveryDataProvider : ICapsDiscoveryDataAccess
     {
-        private readonly ICapsDicoveryDA _dicoveryDA = new CapsDiscoveryDA();
+        private readonly ICapsDiscoveryDA _discoveryDA = new CapsDiscoveryDA();
 
         public CapsDiscoveryDataProvider()
         {
@@ -21,7 +21,7 @@ namespace VSTalk.Engine.Core.Disco.Caps
         {
             // Registering hands the data-access object to the database manager, which calls Init
             // with the connection before any query can run.
-            DatabaseManager.RegisterDA(_dicoveryDA);
+            DatabaseManager.RegisterDA(_discoveryDA);
         }
 
         private static IDatabaseManager DatabaseManager
@@ -35,17 +35,17 @@ namespace VSTalk.Engine.Core.Disco.Caps
         #region ICapsDiscoveryDataAccess implemented
         public bool HasCaps( CapsInfo info)
         {
-            return _dicoveryDA.HasCaps(info.Node, info.Hash, info.Version);
+            return _discoveryDA.HasCaps(info.Node, info.Hash, info.Version);
         }
 
         public void RecordFeatures(CapsInfo info, IList<string> features)
         {
-            _dicoveryDA.RecordFeatures(info.Node, info.Hash, info.Version, features);
+            _discoveryDA.RecordFeatures(info.Node, info.Hash, info.Version, features);
         }
 
         public bool HasFeature(CapsInfo capsInfo, string uri)
         {
-            return _dicoveryDA.HasFeature(capsInfo.Node, capsInfo.Hash, capsInfo.Version, uri);
+            return _discoveryDA.HasFeature(capsInfo.Node, capsInfo.Hash, capsInfo.Version, uri);
         }
         #endregion
     }

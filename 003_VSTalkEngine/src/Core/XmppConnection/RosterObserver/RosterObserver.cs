@@ -11,13 +11,13 @@ namespace VSTalk.Engine.Core.XmppConnection.RosterObserver
     /// <summary>
     /// Keeps the account's contacts in step with its server roster, on the thread that starts it.
     /// </summary>
-    public class RosterObesrver : IListener
+    public class RosterObserver : IListener
     {
         private readonly Client _client;
         private readonly XmppClientConnection _connection;
         private IActionWrapper<object, RosterItem> _onRosterItem;
 
-        public RosterObesrver(Client client, XmppClientConnection connection)
+        public RosterObserver(Client client, XmppClientConnection connection)
         {
             _client = client;
             _connection = connection;
