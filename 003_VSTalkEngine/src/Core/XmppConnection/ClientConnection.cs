@@ -71,10 +71,10 @@ namespace VSTalk.Engine.Core.XmppConnection
             _rosterObserver = new RosterObserver.RosterObserver(_client, _connection);
         }
 
-        private void OnSocketError(object arg1, Exception arg2)
+        private void OnSocketError(object sender, Exception ex)
         {
-            _log.Error("Socket error", arg2);
-            NotificationQueue.PushToFront(new InternalClientErrorMessage(arg2.Message));
+            _log.Error("Socket error", ex);
+            NotificationQueue.PushToFront(new InternalClientErrorMessage(ex.Message));
         }
 
         internal void Connect()

@@ -110,10 +110,10 @@ namespace VSTalk.Engine.Core.Disco.Caps
 
         public event Action<CapsInfo, IList<string>> FeaturesReceived;
 
-        protected virtual void OnFeaturesReceived(CapsInfo arg1, IList<string> arg2)
+        protected virtual void OnFeaturesReceived(CapsInfo info, IList<string> features)
         {
             Action<CapsInfo, IList<string>> handler = FeaturesReceived;
-            if (handler != null) handler(arg1, arg2);
+            if (handler != null) handler(info, features);
         }
     }
 

@@ -107,9 +107,9 @@ namespace VSTalk.Engine.Core.Disco.Caps
 
         }
 
-        private void OnFeatures(CapsInfo version, IList<string> features)
+        private void OnFeatures(CapsInfo capsInfo, IList<string> features)
         {
-            _discoveryDataAccess.RecordFeatures(version, features);
+            _discoveryDataAccess.RecordFeatures(capsInfo, features);
         }
 
         /// <summary>

@@ -8,11 +8,11 @@ namespace VSTalk.Engine.Core.Event.Transactions
     /// </summary>
     public class ClientAddedTran:ITransactionUnit<ClientAddedEvent>
     {
-        public IList<object> Transact(ClientAddedEvent unit)
+        public IList<object> Transact(ClientAddedEvent e)
         {
             return new List<object>
                        {
-                           Convert(unit)
+                           Convert(e)
                        };
         }
 

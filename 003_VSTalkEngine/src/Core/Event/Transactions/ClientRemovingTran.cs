@@ -8,11 +8,11 @@ namespace VSTalk.Engine.Core.Event.Transactions
     /// </summary>
     public class ClientRemovingTran : ITransactionUnit<ClientRemovingEvent>
     {
-        public IList<object> Transact(ClientRemovingEvent unit)
+        public IList<object> Transact(ClientRemovingEvent e)
         {
             return new List<object>
                        {
-                           Convert(unit)
+                           Convert(e)
                        };
         }
 

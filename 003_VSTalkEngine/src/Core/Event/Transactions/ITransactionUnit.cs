@@ -7,6 +7,6 @@ namespace VSTalk.Engine.Core.Event.Transactions
     /// </summary>
     public interface ITransactionUnit<T>
     {
-        IList<object> Transact(T unit);
+        IList<object> Transact(T e);
     }
 }
