@@ -204,7 +204,7 @@ namespace VSTalk.Tests
             Ui(() => contextA.IsActive = true);
             WaitFor(() => members(contextA) == "nickA");
             Ui(() => contextB.IsActive = true);
-            WaitFor(() => members(contextA) == "nickA,nickB");
+            WaitFor(() => members(contextA) == "nickA,nickB" && members(contextB) == "nickA,nickB");
             Ui(() => contextB.IsActive = false);
             WaitFor(() => members(contextA) == "nickA");
             Assert.Empty(Ui(() => contextB.Members));
