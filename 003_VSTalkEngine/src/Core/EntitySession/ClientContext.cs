@@ -43,10 +43,9 @@ namespace VSTalk.Engine.Core.EntitySession
         {
             Client = client;
 
-            var connectionManager = AppServices.Get<IConnectionManager>();
             // The connection is shared through the connection manager, so this account uses the
             // same connection object as the rest of the engine.
-            _connection = connectionManager.GetOrCreateConnection(Client).Connection;
+            _connection = AppServices.Get<IConnectionManager>().GetOrCreateConnection(Client).Connection;
         }
 
         private void OnXmppConnectionStateChanged(object sender, XmppConnectionState state)

@@ -92,7 +92,7 @@ namespace VSTalk.Engine.Core.EntitySession
             else if (presence.Type == PresenceType.available)
             {
                 if (resource == null) Resources.Add(new InterlocutorResource {Interlocutor = Interlocutor, Jid = presence.From});
-                Update((ShowType) (int) presence.Show);
+                Update((ShowType) presence.Show);
             }
         }
 

@@ -23,7 +23,7 @@ namespace VSTalk.Engine.Core.Event
         {
             EventBus.GetEvent<TFrom>().Subscribe(from =>
                                                      {
-                                                         foreach (object e in (IList<object>)unit.Transact(from))
+                                                         foreach (object e in unit.Transact(from))
                                                          {
                                                              // Publish is generic, so it is invoked with each
                                                              // result's runtime type; publishing as object would

@@ -9,6 +9,7 @@ using agsXMPP.protocol.iq.disco;
 using agsXMPP.protocol.iq.roster;
 using agsXMPP.protocol.iq.version;
 using log4net;
+using VSTalk.Engine.Core.Disco;
 using VSTalk.Engine.Core.Feed;
 using VSTalk.Engine.Core.Notifications;
 using VSTalk.Engine.Core.Notifications.SystemMessages;
@@ -96,7 +97,7 @@ namespace VSTalk.Engine.Core.XmppConnection
 
         private void SetDiscoInfo()
         {
-            _connection.Capabilities = new Capabilities { Node = "http://vstalk.codeplex.com" };
+            _connection.Capabilities = new Capabilities { Node = ExtUri.APP };
 
             DiscoManager discoManager = new DiscoManager(_connection);
             _connection.DiscoInfo.AddIdentity(new DiscoIdentity("pc", "vstalk", "client"));
@@ -107,7 +108,7 @@ namespace VSTalk.Engine.Core.XmppConnection
             _connection.DiscoInfo.AddFeature(new DiscoFeature("http://jabber.org/protocol/muc"));
             _connection.DiscoInfo.AddFeature(new DiscoFeature("jabber:iq:version"));
             _connection.DiscoInfo.AddFeature(new DiscoFeature("urn:xmpp:ping"));
-            _connection.DiscoInfo.AddFeature(new DiscoFeature("http://vstalk.codeplex.com/xaml"));
+            _connection.DiscoInfo.AddFeature(new DiscoFeature(ExtUri.XAML));
 
             _connection.UpdateCapsVersion();
             _connection.DiscoInfo.Node = string.Format("{0}#{1}", _connection.Capabilities.Node, _connection.Capabilities.Version);

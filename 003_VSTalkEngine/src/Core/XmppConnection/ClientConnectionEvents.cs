@@ -54,14 +54,12 @@ namespace VSTalk.Engine.Core.XmppConnection
 
         private static void OnReadXML(object sender, string xml)
         {
-            string msg = string.Format("RECV: {0}", xml);
-            _log.Info(msg);
+            _log.Info(string.Format("RECV: {0}", xml));
         }
 
         private static void OnWriteXML(object sender, string xml)
         {
-            string msg = string.Format("SEND: {0}", xml);
-            _log.Info(msg);
+            _log.Info(string.Format("SEND: {0}", xml));
         }
     }
 }

@@ -83,8 +83,7 @@ namespace VSTalk.Engine.ViewModel.ContactList
             var filter = new HideOfflineContactFilter();
             var order = new DefaultResourceComparator();
 
-            var manager = new ClientResourcesManager(this, filter, order);
-            return manager;
+            return new ClientResourcesManager(this, filter, order);
         }
         #endregion
 

@@ -82,8 +82,7 @@ namespace VSTalk.Engine.ViewModel.ContactList
             var querySourceBehavior = new SearchQueryBehavior(_querySource);
             // The same behaviour instance is passed twice, serving as both filter and comparator,
             // so both read the same query.
-            var manager = new ClientResourcesManager(this, querySourceBehavior, querySourceBehavior) { };
-            return manager;
+            return new ClientResourcesManager(this, querySourceBehavior, querySourceBehavior);
         }
 
         public void StartListen()

@@ -38,10 +38,9 @@ namespace VSTalk.Engine.Core.Disco.Caps
         public void StartListen()
         {
             _clientSub = ModelContext.Clients.HandleRemoveChanges( ClientRemoved);
-            Dispatcher currentDispatcher = Dispatcher.CurrentDispatcher;
             // Wrapped with the dispatcher current at StartListen, so OnIq runs on that thread and
             // the two collections are touched from one thread only.
-            _onIq = DispatcherHelper.Wrap<object, IQ>(currentDispatcher, OnIq);
+            _onIq = DispatcherHelper.Wrap<object, IQ>(Dispatcher.CurrentDispatcher, OnIq);
         }
 
         private static IModelContext ModelContext

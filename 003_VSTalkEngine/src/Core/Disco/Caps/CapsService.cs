@@ -37,15 +37,12 @@ namespace VSTalk.Engine.Core.Disco.Caps
 
         private ICapsDiscoveryDataAccess CreateDiscoDataAccess()
         {
-            var provider = new CapsDiscoveryDataProvider();
-            return provider;
+            return new CapsDiscoveryDataProvider();
         }
 
         private ICapsDiscoveryNetAccess CreateDiscoNetAccess()
         {
-            var net = new CapsDiscoveryNetAccess();
-
-            return net;
+            return new CapsDiscoveryNetAccess();
         }
 
         #region ICapsService implemented
@@ -82,10 +79,7 @@ namespace VSTalk.Engine.Core.Disco.Caps
                 _presentCaps.Remove(capsKey);
                 return;
             }
-            string version = capsElement.Version;
-            string hash = capsElement.Hash;
-            string node = capsElement.Node;
-            var capsInfo = new CapsInfo {Version = version, Hash = hash, Node = node};
+            var capsInfo = new CapsInfo {Version = capsElement.Version, Hash = capsElement.Hash, Node = capsElement.Node};
             if(_presentCaps.ContainsKey(capsKey))
             {
                 var preparedCaps = _presentCaps[capsKey];
