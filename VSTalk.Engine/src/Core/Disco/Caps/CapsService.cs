@@ -58,7 +58,7 @@ namespace VSTalk.Engine.Core.Disco.Caps
             // resource and the request goes to the real resource.
             string from = presence.From.ToString();
             var capsKey = new CapsSource(client, from);
-            ProcessedPresence(capsKey, presence);
+            ProcessPresence(capsKey, presence);
         }
 
         private static ISessionModel SessionModel
@@ -69,7 +69,7 @@ namespace VSTalk.Engine.Core.Disco.Caps
             }
         }
 
-        private void ProcessedPresence(CapsSource capsKey, Presence presence)
+        private void ProcessPresence(CapsSource capsKey, Presence presence)
         {
             var capsElement = presence.Capabilities;
             // A presence without caps removes the stored entry, so HasFeature answers false for
