@@ -14,7 +14,6 @@ using VSTalk.Engine.Core.Feed;
 using VSTalk.Engine.Core.Notifications;
 using VSTalk.Engine.Core.Notifications.SystemMessages;
 using VSTalk.Engine.Core.XmppConnection.PresenceObserver;
-using VSTalk.Engine.Core.XmppConnection.RosterObserver;
 using VSTalk.Logger;
 using VSTalk.Model;
 using VSTalk.Tools;
